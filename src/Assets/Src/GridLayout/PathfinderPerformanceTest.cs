@@ -1,0 +1,48 @@
+using Assets.Src.Pathfinding;
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace Assets.Src.GridLayout
+{
+    public class PathfinderPerformanceTest : MonoBehaviour
+    {
+        public Pathfinder pathfinder;
+        public Grid grid;
+        public int runs = 3;
+
+        private void Update()
+        {
+            if (Input.GetKeyDown(KeyCode.P))
+            {
+                var startTiles = grid.GetTilesForOccupant(pathfinder.defaultStartingPoint);
+                var endTiles = grid.GetTilesForOccupant(pathfinder.endPoint);
+
+                DoPerformanceTest(startTiles: startTiles.First(), endTiles: endTiles.First());
+            }
+        }
+
+        private void DoPerformanceTest(Tile startTiles, Tile endTiles)
+        {
+            Debug.Log("Start performance test");
+            try
+            {
+                // Ticks are 100 ns, so dividing by 10,000 gives milliseconds.
+                long startTime = DateTime.Now.Ticks / 10_000;
+                for (int i = 0; i < runs; i++)
+                {
+                    pathfinder.GetPath(startTiles, endTiles, null, out _);
+                }
+
+                long endTime = DateTime.Now.Ticks / 10_000;
+
+                // If the runs take under 1 ms, the elapsed time is 0 and the rate is infinite.
+                Debug.Log($"Calculated {runs} paths in {(endTime - startTime) / 1000f}s with {runs / ((endTime - startTime) / 1000f)} path/s");
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Failed with error: " + e);
+            }
+        }
+    }
+}
