@@ -35,7 +35,7 @@ public class GridUi : MonoBehaviour
             // make ToDictionary throw.
             var tilesWithPoint = tiles.ToDictionary(t => new Point2D(t.transform.position));
             // This recomputes every frame while dragging, so colours follow the snapped position.
-            var intersectingTiles = grid.TestCollision(tilesWithPoint.Keys.ToArray());
+            var intersectingTiles = grid.TestCollision(tilesWithPoint.Keys.ToArray(), tower);
 
             foreach (var tileAndPoint in tilesWithPoint)
             {

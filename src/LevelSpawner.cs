@@ -48,8 +48,7 @@ public class LevelSpawner : MonoBehaviour
 
     void Update()
     {
-        // Completed rounds are skipped, but their wave spawners stay in mobSpawners and are still
-        // ticked by any active round.
+        // Completed rounds are skipped.
         foreach (var round in activeRounds)
         {
             if (round.IsCompleted())
@@ -166,8 +165,7 @@ public class LevelSpawner : MonoBehaviour
             }
         }
 
-        // Ticks spawners from every wave of every round, not just this round's waves.
-        foreach (var spawners in this.mobSpawners.Values)
+        foreach (var spawners in activeRound.round.waves.Where(this.mobSpawners.ContainsKey).Select(w => this.mobSpawners[w]))
         {
             foreach (var spawner in spawners)
             {
@@ -232,4 +230,10 @@ public class Mob
     public int mobCount;
     [Tooltip("the number of seconds between each mob")]
     public float spawnRate;
+}
+
+public enum RoundStart
+{
+    StartWithPreviousDelayed,
+    WaitForPreviousToFinish
 }

@@ -1,3 +1,4 @@
+using Assets.Src.GridLayout;
 using TMPro;
 using UnityEngine;
 

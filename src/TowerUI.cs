@@ -1,3 +1,4 @@
+using Assets.Src.GridLayout;
 using Assets.Src.UI;
 using TMPro;
 using UnityEngine;

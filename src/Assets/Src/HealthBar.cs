@@ -27,6 +27,20 @@ namespace Assets.Src
         // Update is called once per frame
         void Update()
         {
+            if (damagable != null)
+            {
+                // Fill is a ratio, e.g. 30 of 120 health gives 0.25.
+                var value = damagable.GetCurrentHealth() / damagable.GetMaxHealth();
+
+                // Any change in the ratio, heal or damage, restarts the hide timer, also while the
+                // bar is hidden.
+                if (!Mathf.Approximately(value, healthImageFill.fillAmount))
+                {
+                    healthImageFill.fillAmount = value;
+                    timeLastDamageTaken = Time.time;
+                }
+            }
+
             if (ShouldHideHealthBar())
             {
                 ToggleImages(false);
@@ -39,17 +53,6 @@ namespace Assets.Src
                 if (damagable == null)
                 {
                     healthImageFill.fillAmount = 0;
-                    return;
-                }
-
-                // Fill is a ratio, e.g. 30 of 120 health gives 0.25.
-                var value = damagable.GetCurrentHealth() / damagable.GetMaxHealth();
-
-                // Any change in the ratio, heal or damage, restarts the hide timer.
-                if (!Mathf.Approximately(value, healthImageFill.fillAmount))
-                {
-                    healthImageFill.fillAmount = value;
-                    timeLastDamageTaken = Time.time;
                 }
             }
         }

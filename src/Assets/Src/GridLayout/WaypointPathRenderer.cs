@@ -1,4 +1,4 @@
-using Assets.Src.Actors.Towers;
+using Assets.Src.Towers;
 using Assets.Src.Mobs;
 using Assets.Src.Pathfinding;
 using System;
@@ -141,7 +141,7 @@ namespace Assets.Src.GridLayout
         private List<List<Point2D>> GetUniqueWaypointLists()
         {
             var waypointLists = this.levelSpawner.rounds
-                .SelectMany(r => r.waves.Select(w => w.waypoints).Any() ? new List<Transform[]> { levelSpawner.defaultWaypoints } : new List<Transform[]>())
+                .SelectMany(r => r.waves.Select(w => w.waypoints == null || w.waypoints.Length == 0 ? levelSpawner.defaultWaypoints : w.waypoints))
                 .Select(w => w.Select(t => new Point2D(t.position.x, t.position.y)))
                 .ToList();
 

@@ -1,3 +1,4 @@
+using Assets.Src.GridLayout;
 using UnityEngine;
 
 namespace Assets.Src.Mobs

@@ -82,6 +82,11 @@ namespace Assets.Src.Mobs
                         GoalReached();
                         return;
                     }
+
+                    // Asks for the next leg from the waypoint just reached; SetNewPath takes it.
+                    GetPath(null);
+                    currentPathPoint = null;
+                    return;
                 }
                 else
                 {

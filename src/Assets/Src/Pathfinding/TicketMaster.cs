@@ -21,17 +21,23 @@ namespace Assets.Src.Pathfinding
         private SimplePriorityQueue<Ticket, int> tickets = new SimplePriorityQueue<Ticket, int>();
         private ConcurrentQueue<TicketResponse> finishedTickets = new ConcurrentQueue<TicketResponse>();
         private int resultsPerUpdate;
+        private List<TicketProcessor> ticketProcessors = new List<TicketProcessor>();
 
         void Awake()
         {
             // threadPoolCount workers are started once, in Awake. Each worker loops on a pool
-            // thread until it is stopped.
+            // thread until OnDestroy stops it.
             for (int i = 0; i < threadPoolCount; i++)
             {
               var ticketProcessor = new TicketProcessor(tickets, finishedTickets);
               ThreadPool.QueueUserWorkItem(ticketProcessor.DoWork);
-              
+              ticketProcessors.Add(ticketProcessor);
             }
+        }
+
+        void OnDestroy()
+        {
+            ticketProcessors.ForEach(p => p.Stop());
         }
 
 

@@ -37,7 +37,7 @@ namespace Assets.Src.Towers
         {
             // On a hit, damage is applied only if the target still lives, then the projectile goes
             // back to the pool.
-            if (Mathf.Abs(transform.position.sqrMagnitude - TargetPosition.sqrMagnitude) < minimumOffsetToTargetHit)
+            if ((transform.position - TargetPosition).sqrMagnitude < minimumOffsetToTargetHit)
             {
                 // deal damage of projectile
                 target.damagable?.TakeDamage(damage);
