@@ -87,6 +87,34 @@ namespace Tests
         }
 
         [Fact]
+        public void AMobTakesANewPathWhenTheGridChanges()
+        {
+            var level = Level.Load(l =>
+            {
+                l.LevelSpawner.rounds = new Round[0];
+                l.CreaturePrefab.movementSpeed = 5;
+                l.CreaturePrefab.acceleration = 1000;
+            });
+            Host.RunFrames(1);
+            var creature = PoolManager.GetObject(level.CreaturePrefab.gameObject).GetComponent<Creature>();
+            var ended = false;
+            creature.OnDied += d => ended = true;
+            creature.FollowWaypoints(new[] { Point(-10, 10), Point(10, 10) });
+            Play.Until(() => creature.transform.position.x > -7, 5);
+
+            var block = new GameObject("Block").AddComponent<TileOccupant>();
+            block.Width = 1;
+            block.Height = 10;
+            block.transform.position = new Vector3(0, 5);
+            Assert.True(block.LockInPlace());
+            Play.Until(() =>
+            {
+                Assert.NotSame(block, level.Grid.GetOccupant(new Point2D(creature.transform.position)));
+                return ended;
+            }, 10);
+        }
+
+        [Fact]
         public void AProjectileHitsOnlyOnceItReachesItsTarget()
         {
             var level = Level.Load(l => l.LevelSpawner.rounds = new Round[0]);

@@ -101,9 +101,12 @@ namespace Tests
             Host.RunSeconds(0.5f);
             Assert.Empty(Object.FindObjectsOfType<LineRenderer>());
 
+            level.Grid.TryGetTile(new Point2D(-15, 0), out var spawn);
+            level.Grid.TryGetTile(new Point2D(0, 6), out var north);
+            var onRoute = level.Pathfinder.GetPath(spawn, north).ElementAt(5);
             level.Shop.OnBeginDrag(new PointerEventData());
             var tower = level.TowerList.GetCurrentPlacingTower();
-            tower.GetComponent<GridSnap>().Move(new Vector3(-13, 1));
+            tower.GetComponent<GridSnap>().Move(new Vector3(onRoute.x, onRoute.y));
             Play.Until(() => Object.FindObjectsOfType<LineRenderer>().Length == 4, 3);
             var towerTiles = tower.GetGridPoints().Select(p => new Vector3(p.x + 0.5f, p.y + 0.5f, -13)).ToArray();
             Assert.All(Object.FindObjectsOfType<LineRenderer>(), line =>
