@@ -67,7 +67,7 @@ namespace Tests
                 l.Barricade.Health = 0.2f;
             });
             Host.RunFrames(1);
-            var creature = PoolManager.GetObject(level.CreaturePrefab.gameObject).GetComponent<Creature>();
+            var creature = CreatureAt(level, 0, 0);
             Vector3? end = null;
             creature.OnDied += d => end = creature.transform.position;
             var waypoints = level.LevelSpawner.defaultWaypoints;
@@ -96,7 +96,7 @@ namespace Tests
                 l.CreaturePrefab.acceleration = 1000;
             });
             Host.RunFrames(1);
-            var creature = PoolManager.GetObject(level.CreaturePrefab.gameObject).GetComponent<Creature>();
+            var creature = CreatureAt(level, 0, 0);
             var ended = false;
             creature.OnDied += d => ended = true;
             creature.FollowWaypoints(new[] { Point(-10, 10), Point(10, 10) });
