@@ -58,6 +58,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ARoundIsCompletedOnlyOnceAllItsMobsHaveComeAndDied()
+        {
+            var level = Level.Load();
+            Host.RunFrames(1);
+            var tower = PoolManager.GetObject(level.TowerPrefab.gameObject).GetComponent<Tower>();
+            tower.transform.position = new Vector3(-13, 2);
+            Assert.True(tower.LockInPlace());
+
+            Play.Until(() => level.LevelSpawner.currentRound == 2, 10);
+            Assert.Equal(215, level.PlayerCurrency.CurrentCurrency);
+            Assert.False(level.LevelSpawner.IsLevelCompleted);
+        }
+
+        [Fact]
         public void AMobWalksEveryLegBreaksThroughTheBarricadeAndEndsAtTheGoalWithoutPay()
         {
             var level = Level.Load(l =>

@@ -22,9 +22,9 @@ namespace Assets.Src.Mobs
             // Rounds with no mobs count as completed at once.
             if (this.round.waves.All(w => w.mobs.Sum(m => m.mobCount) <= 0))
                 return true;
-            // Completed only after at least one spawn and when every name's dead count equals its
-            // spawned count.
-            return spawnedMobs.Count > 0 && spawnedMobs.All(s =>
+            // Completed only once every mob of all its waves has spawned (each stored count is one
+            // less than the real one) and every name's dead count equals its spawned count.
+            return spawnedMobs.Values.Sum(n => n + 1) == this.round.waves.Sum(w => w.mobs.Sum(m => m.mobCount)) && spawnedMobs.All(s =>
             {
                 return deadMobs.TryGetValue(s.Key, out var deadMobCount) && deadMobCount == s.Value;
             });
