@@ -55,6 +55,8 @@ namespace Example
         {
             Grid = Add<Grid>("Grid", 0, 0);
             Grid.gridSize = 40;
+            // The tiles that the editor saves with the scene; in edit mode Grid.Awake doesn't run.
+            Grid.RegenerateGrid();
             Pathfinder = Add<Pathfinder>("Pathfinder", 0, 0);
             Pathfinder.grid = Grid;
             TicketMaster = Add<TicketMaster>("TicketMaster", 0, 0);

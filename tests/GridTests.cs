@@ -3,7 +3,6 @@ using EngineStandIn;
 using Example;
 using UnityEngine;
 using Xunit;
-using Grid = Assets.Src.GridLayout.Grid;
 
 namespace Tests
 {
@@ -79,24 +78,14 @@ namespace Tests
             Host.SetEditMode(true);
             try
             {
-                Grid grid = null;
-                TileOccupant rock = null;
-                Host.LoadScene("Editor", () =>
-                {
-                    grid = new GameObject("Grid").AddComponent<Grid>();
-                    grid.gridSize = 20;
-                    // The tiles that the editor saved with the scene; Grid.Awake doesn't run here.
-                    grid.RegenerateGrid();
-                    rock = new GameObject("Rock").AddComponent<TileOccupant>();
-                    rock.transform.position = new Vector3(3, 4);
-                });
+                var level = Level.Load();
                 Host.RunFrames(1);
-                Assert.Same(rock, grid.GetOccupant(new Point2D(3, 4)));
+                Assert.Same(level.Wall, level.Grid.GetOccupant(new Point2D(0, -3)));
 
-                rock.transform.position = new Vector3(-2.3f, 1.6f);
-                Play.Until(() => grid.GetOccupant(new Point2D(-2, 2)) == rock, 3);
-                Assert.Equal(new Vector3(-2, 2), rock.transform.position);
-                Assert.Null(grid.GetOccupant(new Point2D(3, 4)));
+                level.Wall.transform.position = new Vector3(3.4f, 5.6f);
+                Play.Until(() => level.Grid.GetOccupant(new Point2D(3, 6)) == level.Wall, 3);
+                Assert.Equal(new Vector3(3, 6), level.Wall.transform.position);
+                Assert.Null(level.Grid.GetOccupant(new Point2D(0, -3)));
             }
             finally
             {
