@@ -14,10 +14,9 @@ public class ScrollingTexture : MonoBehaviour
     private LineRenderer lineRenderer;
     private Material material;
 
-    private static bool MasterTimeManagerSet = false;//there can only be an instance of this which updates the static offset in texture offset.
+    private static HashSet<int> MasterTimeManagerSet = new HashSet<int>();//there can only be an instance for each number which updates its static offset in texture offset.
     /// <summary>
-    /// Only the first instance enabled while no master exists advances offsets, using its own speed
-    /// and only its own staticNumber entry.
+    /// One instance for each staticNumber advances that number's offset, using its own speed.
     /// </summary>
     private bool masterTimeManager;//is this the instance that updates the static values.
 
@@ -36,21 +35,19 @@ public class ScrollingTexture : MonoBehaviour
     }
     private void OnEnable()
     {
-        if (MasterTimeManagerSet == false)
+        if (MasterTimeManagerSet.Add(staticNumber))
         {
             masterTimeManager = true;
-            MasterTimeManagerSet = true;
         }
     }
 
     private void OnDisable()
     {
-        // Releasing the flag lets the next instance enabled become master. Instances already
-        // enabled do not claim it.
+        // Releasing the number lets another instance of it become master, in its next Update.
         if (masterTimeManager)
         {
             masterTimeManager = false;
-            MasterTimeManagerSet = false;
+            MasterTimeManagerSet.Remove(staticNumber);
         }
     }
     // Update is called once per frame
@@ -63,6 +60,11 @@ public class ScrollingTexture : MonoBehaviour
         if (TextureOffsets.ContainsKey(staticNumber) == false)
         {
             TextureOffsets.Add(staticNumber, Vector2.zero);
+        }
+
+        if (!masterTimeManager)
+        {
+            masterTimeManager = MasterTimeManagerSet.Add(staticNumber);
         }
 
         if (masterTimeManager)

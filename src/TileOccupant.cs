@@ -61,6 +61,12 @@ public class TileOccupant : PoolObject, IDamagable, ITileOccupant
         }
     }
 
+    private void OnDestroy()
+    {
+        // Drops the static subscription, so a later scene's load doesn't reach this occupant.
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
     private void Start()
     {
     }

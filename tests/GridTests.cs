@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Assets.Src;
 using EngineStandIn;
 using Example;
@@ -41,7 +42,7 @@ namespace Tests
         public void LevelOccupantsLockIntoTheGridWhenTheSceneHasLoaded()
         {
             TileOccupant rock = null;
-            Level level = null;
+            Level level = Level.Load();
             var output = Play.Output(() => level = Level.Load(l =>
             {
                 rock = new GameObject("Rock").AddComponent<TileOccupant>();
@@ -53,6 +54,8 @@ namespace Tests
             Assert.Same(level.Spawn, level.Grid.GetOccupant(new Point2D(-14, 1)));
             Assert.False(rock.IsPlaced);
             Assert.Contains("could not be locked into place on scene load! Rock", output);
+            // Only the loaded scene's occupants hear it, not those of the scene unloaded before.
+            Assert.Equal(Object.FindObjectsOfType<TileOccupant>().Length, Regex.Matches(output, "Scene loaded").Count);
         }
 
         [Fact]

@@ -46,6 +46,54 @@ namespace Tests
             Assert.Contains(onPath, level.Pathfinder.GetPath(start, end));
         }
 
+        /// <summary>
+        /// Holds a path search on the given thread once it weighs this occupant's tiles.
+        /// </summary>
+        private class HeldOccupant : TileOccupant
+        {
+            public Thread HeldThread;
+            public readonly ManualResetEventSlim Reached = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Go = new ManualResetEventSlim();
+
+            public override uint GetTraversalCost()
+            {
+                if (Thread.CurrentThread == HeldThread)
+                {
+                    Reached.Set();
+                    Go.Wait();
+                }
+
+                return base.GetTraversalCost();
+            }
+        }
+
+        [Fact]
+        public void APathSearchedWhileTheGridChangesIsNotCached()
+        {
+            var level = Level.Load();
+            level.Grid.TryGetTile(new Point2D(-5, 0), out var start);
+            level.Grid.TryGetTile(new Point2D(5, 0), out var end);
+            var held = new GameObject("Held").AddComponent<HeldOccupant>();
+            held.Width = held.Height = 1;
+            held.CanWalkThrough = true;
+            held.transform.position = new Vector3(5, 0);
+            Assert.True(held.LockInPlace());
+            var onPath = level.Pathfinder.GetPath(start, end, null).ElementAt(3);
+
+            Stack<Point2D> searched = null;
+            held.HeldThread = new Thread(() => searched = level.Pathfinder.GetPath(start, end));
+            held.HeldThread.Start();
+            Assert.True(held.Reached.Wait(5000));
+            var box = new GameObject("Box").AddComponent<TileOccupant>();
+            box.transform.position = new Vector3(onPath.x, onPath.y);
+            Assert.True(box.LockInPlace());
+            held.Go.Set();
+            held.HeldThread.Join();
+
+            Assert.Contains(onPath, searched);
+            Assert.DoesNotContain(level.Pathfinder.GetPath(start, end), p => level.Grid.GetOccupant(p) == box);
+        }
+
         [Fact]
         public void TicketsAreServedByPriorityAndReachTheirListenerOnTheMainThreadAFewPerFrame()
         {

@@ -92,6 +92,19 @@ namespace Tests
             Assert.Contains(lines, l => Passes(l, new Vector3(0.5f, 6.5f, -13)));
             Assert.Contains(lines, l => Passes(l, new Vector3(0.5f, -6.5f, -13)));
             Assert.NotEqual(Vector2.zero, lines[0].material.mainTextureOffset);
+
+            // A line on another staticNumber scrolls too, and so do the lines left once the master
+            // is gone.
+            var other = new GameObject("Other line");
+            other.SetActive(false);
+            other.AddComponent<LineRenderer>().material = new Material();
+            other.AddComponent<ScrollingTexture>().staticNumber = 1;
+            other.SetActive(true);
+            lines.Take(3).ToList().ForEach(l => l.gameObject.SetActive(false));
+            var offset = lines[3].material.mainTextureOffset;
+            Host.RunFrames(2);
+            Assert.NotEqual(offset, lines[3].material.mainTextureOffset);
+            Assert.NotEqual(Vector2.zero, other.GetComponent<LineRenderer>().material.mainTextureOffset);
         }
 
         [Fact]

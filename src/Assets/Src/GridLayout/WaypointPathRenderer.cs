@@ -41,6 +41,11 @@ namespace Assets.Src.GridLayout
             PoolManager.CreatePool(linePrefab, 3);
         }
 
+        private void OnDestroy()
+        {
+            pathfinder.OnPathsInvalidated -= SetLineRenderers;
+        }
+
         private void Update()
         {
             if (!this.onlyWhenActivelyPlacingTowers)
@@ -51,6 +56,8 @@ namespace Assets.Src.GridLayout
             if (currentPlacingTower == null)
             {
                 ClearRenderers();
+                // Forgotten, so the next tower placed over the same tiles draws again.
+                currentGridPoints = null;
                 return;
             }
 

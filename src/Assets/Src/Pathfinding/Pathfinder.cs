@@ -31,6 +31,11 @@ namespace Assets.Src.Pathfinding
         /// lock on this dictionary, because GetPath can be called from the ticket worker threads.
         /// </summary>
         private Dictionary<Point2D,Dictionary<Point2D, Stack<Point2D>>> pathCache = new Dictionary<Point2D,Dictionary<Point2D, Stack<Point2D>>>();
+        /// <summary>
+        /// Counts the cache clears, under the same lock, so that a path searched while the grid
+        /// changed is not cached.
+        /// </summary>
+        private int pathCacheVersion;
 
         public event OnPathsInvalidatedDelegate OnPathsInvalidated;
 
@@ -52,6 +57,7 @@ namespace Assets.Src.Pathfinding
                 // order, so each array runs start first.
                 var invalidatedPaths = pathCache.SelectMany(paths => paths.Value.Select(path => path.Value.ToArray())).ToList();
                 pathCache.Clear();
+                pathCacheVersion++;
                 Debug.Log("Cleared path cache");
                 // Listeners run while the cache lock is held. A listener that requests a path from
                 // another thread will wait until they return.
@@ -76,10 +82,11 @@ namespace Assets.Src.Pathfinding
             return null;
         }
 
-        void AddCachedPath(Point2D startLocation, Point2D endLocation, Stack<Point2D> path)
+        void AddCachedPath(Point2D startLocation, Point2D endLocation, Stack<Point2D> path, int version)
         {
             lock (pathCache)
             {
+                if (version != pathCacheVersion) return;
                 if (!pathCache.TryGetValue(startLocation, out var pathsForStart))
                 {
                     pathsForStart = new Dictionary<Point2D, Stack<Point2D>>();
@@ -106,6 +113,8 @@ namespace Assets.Src.Pathfinding
 
         public Stack<Point2D> GetPath(Tile startTile, Tile endTile)
         {
+            int version;
+            lock (pathCache) version = pathCacheVersion;
             var cachedPath = GetCachedPath(startTile.location,endTile.location);
             if(cachedPath != null)
             {
@@ -116,9 +125,9 @@ namespace Assets.Src.Pathfinding
             Debug.Log($"Calculated a new path between {startTile.location} and {endTile.location}");
             // Fresh paths are always searched without an extra occupant. An empty stack (no route
             // found) is cached as well, and later calls get that empty stack back until the cache
-            // is cleared.
+            // is cleared. A path searched while the cache was cleared is returned but not cached.
             var newPath = GetPath(startTile, endTile, null);
-            AddCachedPath(startTile.location,endTile.location,newPath);
+            AddCachedPath(startTile.location,endTile.location,newPath,version);
             return newPath;
         }
 
@@ -190,9 +199,9 @@ namespace Assets.Src.Pathfinding
                     }
                 }
 
-                // The open-queue check rejects the new node whenever any node with the same X and
-                // Y is already queued, whatever its cost, because node equality compares only X
-                // and Y.
+                // The open-queue check rejects the new node when a node with the same X and Y is
+                // already queued at no higher cost; a cheaper one is queued beside it and comes out
+                // first.
                 if (HasNodeWithLowerCost(node, open)) continue;
                 if (HasNodeWithLowerCost(node, closed, reopenClosedNodes)) continue;
 
@@ -227,7 +236,7 @@ namespace Assets.Src.Pathfinding
 
         bool HasNodeWithLowerCost(PathfinderNode newNode, SimplePriorityQueue<PathfinderNode, double> nodes)
         {
-            if (nodes.TryGetPriority(newNode, out var cost))
+            if (nodes.TryGetPriority(newNode, out var cost) && cost <= newNode.Cost)
             {
                 return true;
             }
