@@ -30,9 +30,9 @@ namespace Assets.Src.GridLayout
             // gridSize 200 gives x and y in [-100, 99], which is 40,000 tiles. An odd 201 yields
             // the same range.
             var tileList = new List<Tile>(gridSize * gridSize);
-            var gridsize2 = gridSize / 2;
-            for (var i = -gridsize2; i < gridsize2; i++)
-            for (var j = -gridsize2; j < gridsize2; j++)
+            var halfGridSize = gridSize / 2;
+            for (var i = -halfGridSize; i < halfGridSize; i++)
+            for (var j = -halfGridSize; j < halfGridSize; j++)
                 tileList.Add(new Tile {location = new Point2D(i, j)});
 
             tiles = tileList.ToArray();

@@ -18,11 +18,11 @@ namespace Assets.Src.GridLayout
                 var startTiles = grid.GetTilesForOccupant(pathfinder.defaultStartingPoint);
                 var endTiles = grid.GetTilesForOccupant(pathfinder.endPoint);
 
-                DoPerformanceTest(startTiles: startTiles.First(), endTiles: endTiles.First());
+                DoPerformanceTest(startTile: startTiles.First(), endTile: endTiles.First());
             }
         }
 
-        private void DoPerformanceTest(Tile startTiles, Tile endTiles)
+        private void DoPerformanceTest(Tile startTile, Tile endTile)
         {
             Debug.Log("Start performance test");
             try
@@ -31,7 +31,7 @@ namespace Assets.Src.GridLayout
                 long startTime = DateTime.Now.Ticks / 10_000;
                 for (int i = 0; i < runs; i++)
                 {
-                    pathfinder.GetPath(startTiles, endTiles, null, out _);
+                    pathfinder.GetPath(startTile, endTile, null, out _);
                 }
 
                 long endTime = DateTime.Now.Ticks / 10_000;

@@ -262,13 +262,13 @@ namespace Assets.Src.GridLayout
 
     class LineWrapper
     {
-        public LineWrapper(GameObject waypointRenderer, LineRenderer lineRendrer)
+        public LineWrapper(GameObject waypointRenderer, LineRenderer lineRenderer)
         {
             this.WaypointRenderer = waypointRenderer;
-            this.LineRendrer = lineRendrer;
+            this.LineRenderer = lineRenderer;
         }
 
         public GameObject WaypointRenderer { get; }
-        public LineRenderer LineRendrer { get; }
+        public LineRenderer LineRenderer { get; }
     }
 }

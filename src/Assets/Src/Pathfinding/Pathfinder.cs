@@ -131,9 +131,9 @@ namespace Assets.Src.Pathfinding
             return newPath;
         }
 
-        public Stack<Point2D> GetPath(Tile startTile, Tile endTile,ITileOccupant additionaTileOccupant)
+        public Stack<Point2D> GetPath(Tile startTile, Tile endTile,ITileOccupant additionalTileOccupant)
         {
-            return GetPath(startTile, endTile, additionaTileOccupant, out var _);
+            return GetPath(startTile, endTile, additionalTileOccupant, out var _);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Assets.Src.Pathfinding
         /// It returns an empty stack when the open set runs dry or maxClosedNodes is reached first.
         /// closedOutput receives every expanded node in both cases.
         /// </summary>
-        public Stack<Point2D> GetPath(Tile startTile, Tile endTile, ITileOccupant additionaTileOccupant,out List<PathfinderNode> closedOutput)
+        public Stack<Point2D> GetPath(Tile startTile, Tile endTile, ITileOccupant additionalTileOccupant,out List<PathfinderNode> closedOutput)
         {
             var open = new SimplePriorityQueue<PathfinderNode, double>();
             var closed = new Dictionary<Point2D, IList<PathfinderNode>>();
@@ -172,7 +172,7 @@ namespace Assets.Src.Pathfinding
                     return GetGoalPath(closed, currentNode);
                 }
 
-                var adjacentTiles = GetAdjacentTiles(currentNode.X, currentNode.Y, additionaTileOccupant);
+                var adjacentTiles = GetAdjacentTiles(currentNode.X, currentNode.Y, additionalTileOccupant);
 
                 AddSuccessors(currentNode, open, closed, adjacentTiles, endTile);
             }
@@ -297,7 +297,7 @@ namespace Assets.Src.Pathfinding
             return goalPath;
         }
 
-        Dictionary<Point2D, Tile> GetAdjacentTiles(int x, int y, ITileOccupant additionaTileOccupant)
+        Dictionary<Point2D, Tile> GetAdjacentTiles(int x, int y, ITileOccupant additionalTileOccupant)
         {
             var resultTiles = new Dictionary<Point2D, Tile>();
             var hasAdjacentTiles = false;
@@ -313,7 +313,7 @@ namespace Assets.Src.Pathfinding
             {
                 if (grid.TryGetTile(point, out var tile))
                 {
-                    tile = TileFromAdditionalOccupant(additionaTileOccupant, point, tile);
+                    tile = TileFromAdditionalOccupant(additionalTileOccupant, point, tile);
                     resultTiles.Add(point, tile);
 
                     // Diagonal neighbours are added only when every orthogonal neighbour is
@@ -337,7 +337,7 @@ namespace Assets.Src.Pathfinding
             {
                 if (grid.TryGetTile(point, out var tile))
                 {
-                    tile = TileFromAdditionalOccupant(additionaTileOccupant, point, tile);
+                    tile = TileFromAdditionalOccupant(additionalTileOccupant, point, tile);
                     resultTiles.Add(point, tile);
                 }
             }

@@ -95,23 +95,23 @@ namespace Assets.Src.Pathfinding
             for (int x = -maxTestX; x < maxTestX; x++)
             {
                 // Copies are taken so that each closure keeps its own coordinates.
-                var iScoped = x;
+                var xScoped = x;
                 for (int y = -maxTestY; y < maxTestY; y++)
                 {
-                    var nScoped = y;
+                    var yScoped = y;
                     var ticketRequest = new TicketRequest
                     {
                         id = GetInstanceID(),
                         listener = (result) =>
                         {
                             var path = result as Stack<Point2D>;
-                            Debug.Log($"({iScoped},{nScoped}): Got a path response with {path.Count} steps");
+                            Debug.Log($"({xScoped},{yScoped}): Got a path response with {path.Count} steps");
                         },
                         processingRequest = () =>
                         {
                             var startTile = new Tile()
                             {
-                                location = new Point2D(iScoped, nScoped)
+                                location = new Point2D(xScoped, yScoped)
                             };
 
                             var endTile = new Tile()
