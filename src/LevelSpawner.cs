@@ -122,9 +122,8 @@ public class LevelSpawner : MonoBehaviour
     {
         if (round.roundStart == RoundStart.WaitForPreviousToFinish)
         {
-            var previousRound = this.activeRounds;
             // Waits for every earlier round to be completed, not just the last one.
-            if (!previousRound.All(r => r.IsCompleted()))
+            if (!this.activeRounds.All(r => r.IsCompleted()))
             {
                 return false;
             }
@@ -158,10 +157,7 @@ public class LevelSpawner : MonoBehaviour
             if (Time.time > activeRound.timeStarted + wave.waveDelay)
             {
                 this.mobSpawners.Add(wave, wave.mobs.Select(m =>
-                {
-                    var waypoints = wave.waypoints;
-                    return new MobSpawner(m.MobPrefab, m.mobCount, m.spawnRate, activeRound.timeStarted + wave.waveDelay, waypoints);
-                }).ToArray());
+                    new MobSpawner(m.MobPrefab, m.mobCount, m.spawnRate, activeRound.timeStarted + wave.waveDelay, wave.waypoints)).ToArray());
             }
         }
 

@@ -161,8 +161,8 @@ public class TileOccupant : PoolObject, IDamagable, ITileOccupant
 
     public Point2D[] GetGridPoints()
     {
-        float xPos = (int)Mathf.Round(this.transform.position.x);
-        float yPos = (int)Mathf.Round(this.transform.position.y);
+        var xPos = (int)Mathf.Round(this.transform.position.x);
+        var yPos = (int)Mathf.Round(this.transform.position.y);
 
         // Width x Height tiles, column by column, starting at the rounded position; e.g. a 2x2 at
         // (3,4) gives (3,4),(3,5),(4,4),(4,5).
@@ -171,7 +171,7 @@ public class TileOccupant : PoolObject, IDamagable, ITileOccupant
         {
             for (int y = 0; y < Height; y++)
             {
-                points.Add(new Point2D((int)xPos + x, (int)yPos + y));
+                points.Add(new Point2D(xPos + x, yPos + y));
             }
         }
 

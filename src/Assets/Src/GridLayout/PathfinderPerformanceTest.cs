@@ -27,14 +27,13 @@ namespace Assets.Src.GridLayout
             Debug.Log("Start performance test");
             try
             {
-                // Ticks are 100 ns, so dividing by 10,000 gives milliseconds.
-                long startTime = DateTime.Now.Ticks / 10_000;
+                long startTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 for (int i = 0; i < runs; i++)
                 {
                     pathfinder.GetPath(startTile, endTile, null, out _);
                 }
 
-                long endTime = DateTime.Now.Ticks / 10_000;
+                long endTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                 // If the runs take under 1 ms, the elapsed time is 0 and the rate is infinite.
                 Debug.Log($"Calculated {runs} paths in {(endTime - startTime) / 1000f}s with {runs / ((endTime - startTime) / 1000f)} path/s");

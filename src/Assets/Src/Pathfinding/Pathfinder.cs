@@ -133,7 +133,7 @@ namespace Assets.Src.Pathfinding
 
         public Stack<Point2D> GetPath(Tile startTile, Tile endTile,ITileOccupant additionalTileOccupant)
         {
-            return GetPath(startTile, endTile, additionalTileOccupant, out var _);
+            return GetPath(startTile, endTile, additionalTileOccupant, out _);
         }
 
         /// <summary>
